@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using System.Security.Cryptography;
+using gviewer;
 
 namespace TormeLor
 {

@@ -1,5 +1,3 @@
-using gviewer.logwriter;
-using Modules;
 using System;
 using System.Collections;
 using System.Collections.Generic;
