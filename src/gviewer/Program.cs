@@ -14,12 +14,12 @@ namespace gviewer
         public const string CERT_SERVER = "localhost";
         public const string CERT_API_VERSION = "1";
         public const string PROXY_PAC_URL = "http://localhost/proxy.pac";
-        public const string START_PAGE_URL = "http://localhost/start";
+        public const string START_PAGE_URL = "http://start.example/start";
         public static readonly SshServer[] DEFAULT_SSH_SERVERS = { new SshServer("localhost", "22"), new SshServer("localhost", "2222") };
         public const int FORWARD_PORT = 18080;
         public const int PROXY_PORT = 8888;
         public const int MAX_CONNECTION_RETRY = 5;
-        public const int RETRY_INTERVAL = 10000;
+        public const int RETRY_INTERVAL = 5000;
 
         public const string REMOTE_FILE = "speedtest.dat";
         public const double REMOTE_FILE_SIZE = 1024;

@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
 using gviewer;
@@ -7,8 +9,24 @@ using Xunit;
 
 namespace TormeLor.Tests
 {
-    public class FormTests
+    public class FormTests : IClassFixture<ConfigServer>, IDisposable
     {
+        LoginWindow window;
+
+        public void Dispose()
+        {
+            if (window != null) window.Dispose();
+        }
+
+        static Properties.Settings Settings
+        {
+            get
+            {
+                Properties.Settings.Default.Reload();
+                return Properties.Settings.Default;
+            }
+        }
+
         [Fact]
         public void StartOpensLoginWindowWithSavedLogin()
         {
@@ -28,6 +46,141 @@ namespace TormeLor.Tests
             Assert.Equal("alice", form.Controls.Find("txtId", false)[0].Text);
             Assert.Equal("secret", form.Controls.Find("txtPassword", false)[0].Text);
             Assert.True(Directory.Exists(Path.Combine(appData, "Chromium", "User Data")));
+        }
+
+        [Fact]
+        public void SaveLoginKeepsOrClearsLoginAndPassword()
+        {
+            LoginWindow.Gcon("saver", "echo 'Access denied'");
+            window = new LoginWindow();
+
+            window.Login("saver", "pw 1", true);
+            LoginWindow.CloseMessageBox("Login Failed");
+            Assert.Equal("saver", Settings.login);
+            Assert.Equal("pw 1", Settings.password);
+
+            LoginWindow.WaitFor(() => (bool)window.Form.Invoke((Func<bool>)(() => window.Control<Button>("btnLogin").Enabled)), "the Login button");
+            window.Login("saver", "pw 1", false);
+            LoginWindow.CloseMessageBox("Login Failed");
+            Assert.Equal("", Settings.login);
+            Assert.Equal("", Settings.password);
+        }
+
+        [Fact]
+        public void ConfigurationServerGivesTheServerToConnectTo()
+        {
+            LoginWindow.Gcon("config", "");
+            window = new LoginWindow();
+
+            window.Login("config", "secret", false);
+            LoginWindow.CloseMessageBox("Connection Failed");
+
+            Assert.Equal("-C -P 2201 -L " + Program.FORWARD_PORT + ":localhost:" + Program.PROXY_PORT
+                + " -l config -pw secret localhost", LoginWindow.GconCalls("config")[0]);
+        }
+
+        [Fact]
+        public void UnreachableConfigurationServerGivesDefaultServersAndProxyWithoutPac()
+        {
+            LoginWindow.Gcon("fallback", "echo 'Last login: today'; exec sleep 5");
+            window = new LoginWindow();
+            ConfigServer.Stop();
+            try
+            {
+                window.Login("fallback", "secret", false);
+                LoginWindow.WaitFor(() => LoginWindow.ChromeCalls().Length == 1, "the browser");
+            }
+            finally
+            {
+                ConfigServer.Start(ConfigServer.Servers);
+            }
+
+            Assert.Contains("-P " + Program.DEFAULT_SSH_SERVERS[0].getPort() + " ", LoginWindow.GconCalls("fallback")[0]);
+            Assert.StartsWith("--proxy-server=localhost:" + Program.FORWARD_PORT + " ", LoginWindow.ChromeCalls()[0]);
+        }
+
+        [Fact]
+        public void LastLoginStartsBrowserAndGoesToTray()
+        {
+            LoginWindow.Gcon("tunnel", "echo 'Last login: today'; exec sleep 5");
+            window = new LoginWindow();
+
+            window.Login("tunnel", "secret", false);
+            LoginWindow.WaitFor(() => LoginWindow.ChromeCalls().Length == 1, "the browser");
+            NotifyIcon tray = (NotifyIcon)window.Field("notifyIcon1");
+            LoginWindow.WaitFor(() => !window.Form.Visible && tray.Visible, "the tray icon");
+
+            string args = LoginWindow.ChromeCalls()[0];
+            Assert.Matches("^--proxy-pac-url=" + Regex.Escape(Program.PROXY_PAC_URL) + " " + Regex.Escape(Program.START_PAGE_URL)
+                + "\\?name=tunnel&auth=[0-9a-f]{16}&ver=" + Regex.Escape(Program.VERSION) + "$", args);
+            Assert.Equal(args, Settings.chrome_args);
+            Assert.Same(window.Field("onlineIcon"), tray.Icon);
+        }
+
+        [Fact]
+        public void WrongPasswordShowsLoginFailedAndTriesNoOtherServer()
+        {
+            LoginWindow.Gcon("denied", "echo 'Access denied'");
+            window = new LoginWindow();
+
+            window.Login("denied", "wrong", false);
+            LoginWindow.CloseMessageBox("Login Failed");
+
+            LoginWindow.WaitFor(() => (bool)window.Form.Invoke((Func<bool>)(() =>
+                window.Control<Button>("btnLogin").Enabled && window.Control<Button>("btnLogin").Text == "Login")), "the Login button");
+            Thread.Sleep(1000);
+            Assert.Single(LoginWindow.GconCalls("denied"));
+        }
+
+        [Fact]
+        public void FailoverTriesEachServerThenShowsConnectionFailed()
+        {
+            LoginWindow.Gcon("failover", "");
+            window = new LoginWindow();
+
+            window.Login("failover", "secret", false);
+            LoginWindow.CloseMessageBox("Connection Failed");
+
+            string[] calls = LoginWindow.GconCalls("failover");
+            Assert.Equal(2, calls.Length);
+            Assert.Contains("-P 2201 ", calls[0]);
+            Assert.Contains("-P 2202 ", calls[1]);
+            LoginWindow.WaitFor(() => (bool)window.Form.Invoke((Func<bool>)(() => window.Control<Button>("btnLogin").Enabled)), "the Login button");
+        }
+
+        [Fact]
+        public void LostTunnelIsRestartedThenTrayConnectReconnects()
+        {
+            LoginWindow.Gcon("retry", "echo 'Last login: today'; sleep 1");
+            window = new LoginWindow();
+            NotifyIcon tray = (NotifyIcon)window.Field("notifyIcon1");
+            ToolStripItem connect = tray.ContextMenuStrip.Items[1];
+
+            window.Login("retry", "secret", false);
+            LoginWindow.WaitFor(() => connect.Enabled, "the Connect menu", 60);
+            Assert.Equal(1 + Program.MAX_CONNECTION_RETRY, LoginWindow.GconCalls("retry").Length);
+            LoginWindow.WaitFor(() => tray.Icon == window.Field("offlineIcon"), "the offline icon");
+
+            LoginWindow.Gcon("retry", "echo 'Last login: today'; exec sleep 2");
+            window.OnUi(() => connect.PerformClick());
+            LoginWindow.WaitFor(() => tray.Icon == window.Field("onlineIcon"), "the online icon");
+            Assert.Single(LoginWindow.GconCalls("retry"));
+            Assert.False(connect.Enabled);
+        }
+
+        [Fact]
+        public void DoubleClickOnTrayIconStartsBrowserAgain()
+        {
+            LoginWindow.Gcon("again", "echo 'Last login: today'; exec sleep 5");
+            window = new LoginWindow();
+            window.Login("again", "secret", false);
+            LoginWindow.WaitFor(() => LoginWindow.ChromeCalls().Length == 1, "the browser");
+
+            window.OnUi(() => typeof(Form1).GetMethod("notifyIcon1_MouseDoubleClick", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(window.Form, new object[] { null, null }));
+
+            LoginWindow.WaitFor(() => LoginWindow.ChromeCalls().Length == 2, "the browser again");
+            Assert.Equal(LoginWindow.ChromeCalls()[0], LoginWindow.ChromeCalls()[1]);
         }
     }
 }
