@@ -179,11 +179,19 @@ namespace gviewer
             if (user_auto_server_selection)
             {
                 btnLogin.Text = "Selecting a server...";
-                ServerChooser chooser = new ServerChooser(ssh_servers, remote_file_name, remote_file_size);
-                chooser.addConnectionListener(this);
-                SshServer choosedServer = chooser.choose(id, password);
-                Program.logger.Info("Choosed server is: " + choosedServer.getHost() + ":" + choosedServer.getPort());
-                ssh_servers[0] = choosedServer;
+                // The selection runs off the UI thread, so that the button can show its count.
+                new Thread(delegate ()
+                {
+                    ServerChooser chooser = new ServerChooser(ssh_servers, remote_file_name, remote_file_size);
+                    chooser.addConnectionListener(this);
+                    SshServer choosedServer = chooser.choose(id, password);
+                    Program.logger.Info("Choosed server is: " + choosedServer.getHost() + ":" + choosedServer.getPort());
+                    // A copy, so that the chooser still posts the speeds of the servers it measured.
+                    ssh_servers = (SshServer[])ssh_servers.Clone();
+                    ssh_servers[0] = choosedServer;
+                    startSsh();
+                }).Start();
+                return;
             }
             startSsh();
         }

@@ -34,8 +34,13 @@ namespace gviewer
         public const string GATEWAY_BASE_KEY = "tormelor";
 
         [STAThread]
-        static void Main()
+        static void Main(string[] args)
         {
+            if (args.Length > 0 && args[0] == "desktop")
+            {
+                Form1.startChromeFromDesktop();
+                return;
+            }
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new Form1());

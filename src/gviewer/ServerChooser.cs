@@ -55,6 +55,7 @@ namespace gviewer
             {                
                 Thread.Sleep(1000);
                 Program.logger.Info("-----> " + i);
+                listener.updateCounter(i);
                 if (isAccessDenied) {
                     Program.logger.Info("A server denied the access to download a file.");
                     return ssh_servers[0];

@@ -59,7 +59,7 @@ namespace TormeLor.Tests
             Assert.Equal("saver", Settings.login);
             Assert.Equal("pw 1", Settings.password);
 
-            LoginWindow.WaitFor(() => (bool)window.Form.Invoke((Func<bool>)(() => window.Control<Button>("btnLogin").Enabled)), "the Login button");
+            LoginWindow.WaitFor(() => window.OnUi(() => window.Control<Button>("btnLogin").Enabled), "the Login button");
             window.Login("saver", "pw 1", false);
             LoginWindow.CloseMessageBox("Login Failed");
             Assert.Equal("", Settings.login);
@@ -118,6 +118,30 @@ namespace TormeLor.Tests
         }
 
         [Fact]
+        public void AutoServerSelectionCountsOnTheButtonAndConnectsToTheFasterServer()
+        {
+            LoginWindow.Gscp("2201", "sleep 2");
+            LoginWindow.Gscp("2202", "sleep 0.2");
+            LoginWindow.Gcon("auto", "");
+            window = new LoginWindow();
+            ConfigServer.Stop();
+            ConfigServer.Start("--auto " + ConfigServer.Servers);
+            try
+            {
+                window.Login("auto", "secret", false);
+                LoginWindow.WaitFor(() => window.OnUi(() => window.Control<Button>("btnLogin").Text).StartsWith("Count: "), "the count");
+                LoginWindow.CloseMessageBox("Connection Failed");
+            }
+            finally
+            {
+                ConfigServer.Stop();
+                ConfigServer.Start(ConfigServer.Servers);
+            }
+
+            Assert.Contains("-P 2202 ", LoginWindow.GconCalls("auto")[0]);
+        }
+
+        [Fact]
         public void WrongPasswordShowsLoginFailedAndTriesNoOtherServer()
         {
             LoginWindow.Gcon("denied", "echo 'Access denied'");
@@ -126,8 +150,8 @@ namespace TormeLor.Tests
             window.Login("denied", "wrong", false);
             LoginWindow.CloseMessageBox("Login Failed");
 
-            LoginWindow.WaitFor(() => (bool)window.Form.Invoke((Func<bool>)(() =>
-                window.Control<Button>("btnLogin").Enabled && window.Control<Button>("btnLogin").Text == "Login")), "the Login button");
+            LoginWindow.WaitFor(() => window.OnUi(() =>
+                window.Control<Button>("btnLogin").Enabled && window.Control<Button>("btnLogin").Text == "Login"), "the Login button");
             Thread.Sleep(1000);
             Assert.Single(LoginWindow.GconCalls("denied"));
         }
@@ -145,7 +169,7 @@ namespace TormeLor.Tests
             Assert.Equal(2, calls.Length);
             Assert.Contains("-P 2201 ", calls[0]);
             Assert.Contains("-P 2202 ", calls[1]);
-            LoginWindow.WaitFor(() => (bool)window.Form.Invoke((Func<bool>)(() => window.Control<Button>("btnLogin").Enabled)), "the Login button");
+            LoginWindow.WaitFor(() => window.OnUi(() => window.Control<Button>("btnLogin").Enabled), "the Login button");
         }
 
         [Fact]
@@ -181,6 +205,19 @@ namespace TormeLor.Tests
 
             LoginWindow.WaitFor(() => LoginWindow.ChromeCalls().Length == 2, "the browser again");
             Assert.Equal(LoginWindow.ChromeCalls()[0], LoginWindow.ChromeCalls()[1]);
+        }
+
+        [Fact]
+        public void DesktopStartRunsBrowserWithSavedArguments()
+        {
+            LoginWindow.ClearChromeCalls();
+            Properties.Settings.Default.chrome_args = "--proxy-server=localhost:18080 http://start.example/start?name=desk";
+            Properties.Settings.Default.Save();
+
+            typeof(Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new[] { "desktop" } });
+
+            LoginWindow.WaitFor(() => LoginWindow.ChromeCalls().Length == 1, "the browser");
+            Assert.Equal(Properties.Settings.Default.chrome_args, LoginWindow.ChromeCalls()[0]);
         }
     }
 }

@@ -59,12 +59,15 @@ namespace TormeLor.Tests
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Environment.SetEnvironmentVariable("localappdata", Path.GetTempPath());
             Directory.CreateDirectory("bin");
-            WriteScript("bin/gcon.exe", "id=$(echo \"$@\" | sed 's/.* -l \\([^ ]*\\) .*/\\1/')\n"
+            // Like plink and pscp, the fakes read the "y" that Form1 and ServerChooser write.
+            WriteScript("bin/gcon.exe", "read answer\nid=$(echo \"$@\" | sed 's/.* -l \\([^ ]*\\) .*/\\1/')\n"
                 + "echo \"$@\" >> gcon-$id.args\n. ./gcon-$id.sh\n");
             // Mono checks for the literal name bin\gcon.exe and starts bin/gcon.exe.
             Process.Start("cp", "bin/gcon.exe 'bin\\gcon.exe'").WaitForExit();
             Directory.CreateDirectory(Path.GetDirectoryName(Program.CHROME));
             WriteScript(Program.CHROME, "echo \"$@\" >> \"$(dirname \"$0\")/args\"\n");
+            Directory.CreateDirectory(Path.GetDirectoryName(Program.GSCP));
+            WriteScript(Program.GSCP, "read answer\n. \"$(dirname \"$0\")/gscp-$2.sh\"\n");
         }
 
         static void WriteScript(string path, string body)
@@ -80,20 +83,35 @@ namespace TormeLor.Tests
             File.Delete("gcon-" + id + ".args");
         }
 
+        /// <summary>The fake pscp, for a server at this port, runs this shell text.</summary>
+        public static void Gscp(string port, string behaviour)
+        {
+            File.WriteAllText(Path.Combine(Path.GetDirectoryName(Program.GSCP), "gscp-" + port + ".sh"), behaviour + "\n");
+        }
+
         public static string[] GconCalls(string id)
         {
             return File.Exists("gcon-" + id + ".args") ? File.ReadAllLines("gcon-" + id + ".args") : new string[0];
         }
 
+        static string ChromeArgs
+        {
+            get { return Path.Combine(Path.GetDirectoryName(Program.CHROME), "args"); }
+        }
+
         public static string[] ChromeCalls()
         {
-            string args = Path.Combine(Path.GetDirectoryName(Program.CHROME), "args");
-            return File.Exists(args) ? File.ReadAllLines(args) : new string[0];
+            return File.Exists(ChromeArgs) ? File.ReadAllLines(ChromeArgs) : new string[0];
+        }
+
+        public static void ClearChromeCalls()
+        {
+            File.Delete(ChromeArgs);
         }
 
         public LoginWindow()
         {
-            File.Delete(Path.Combine(Path.GetDirectoryName(Program.CHROME), "args"));
+            ClearChromeCalls();
             Form1 form = null;
             ManualResetEvent shown = new ManualResetEvent(false);
             Thread thread = new Thread(() =>
@@ -135,6 +153,11 @@ namespace TormeLor.Tests
         public void OnUi(Action action)
         {
             Form.Invoke(action);
+        }
+
+        public T OnUi<T>(Func<T> read)
+        {
+            return (T)Form.Invoke(read);
         }
 
         public void Login(string id, string password, bool save)
