@@ -47,8 +47,8 @@ namespace TormeLor.Tests
     }
 
     /// <summary>
-    /// Form1 as Program runs it, on a thread of its own, with a fake bin\gcon.exe and a fake browser
-    /// at Program.CHROME.
+    /// Form1 as Program runs it, on a thread of its own, with fake programs at bin\gcon.exe,
+    /// Program.GSCP and Program.CHROME.
     /// </summary>
     class LoginWindow : IDisposable
     {
