@@ -45,7 +45,9 @@ if [ -n "$ports" ]; then
     echo "started sshd on localhost:$ports"
     sleep 1
 fi
-# sshd prints "Last login", which TormeLor waits for, once the account has logged in before.
+# A first login stores the servers' host keys in PuTTY's cache (~/.putty/sshhostkeys), as an
+# administrator would: TormeLor accepts no other host key. sshd then prints "Last login", which
+# TormeLor waits for.
 for port in 22 2222; do
     echo y | plink -t -P $port -l demo -pw demo localhost true >/dev/null 2>&1 || true
 done

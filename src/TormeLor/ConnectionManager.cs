@@ -124,8 +124,8 @@ namespace TormeLor
                 task.BeginErrorReadLine();
                 logger.Info("Connecting to "+host+" ...");
                 
+                // Closed input cancels a host key prompt: only a host key in plink's cache is accepted.
                 StreamWriter sw = task.StandardInput;
-                sw.WriteLine("y");
                 sw.Close();
             }
         }

@@ -4,9 +4,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Drawing;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -46,7 +48,7 @@ namespace gviewer
             if (TormeLor.Properties.Settings.Default.login != "")
             {
                 txtId.Text = TormeLor.Properties.Settings.Default.login;
-                txtPassword.Text = TormeLor.Properties.Settings.Default.password;
+                txtPassword.Text = unprotectPassword(TormeLor.Properties.Settings.Default.password);
                 cbSaveLoginInfo.Checked = true;
             }
         }
@@ -116,7 +118,7 @@ namespace gviewer
                 var remoteFileSize = (from p in xml.Descendants()
                                       where p.NodeType == XmlNodeType.Element && p.Name == "user"
                                       select (string)p.Attribute("remoteFileSize")).Single();
-                if (remoteFileSize != null) remote_file_size = Double.Parse(remoteFileSize);
+                if (remoteFileSize != null) remote_file_size = Double.Parse(remoteFileSize, CultureInfo.InvariantCulture);
 
                 authCode = (from p in xml.Descendants()
                             where p.NodeType == XmlNodeType.Element && p.Name == "name"
@@ -145,9 +147,9 @@ namespace gviewer
                     ssh_servers = Program.DEFAULT_SSH_SERVERS;
                 }
             }
-            catch (WebException e)
+            catch (Exception e) when (e is WebException || e is XmlException || e is InvalidOperationException)
             {
-                Program.logger.Info("Can not access " + logged_url + ". Use the default server and port.");
+                Program.logger.Info("Can not access or read " + logged_url + ". Use the default server and port.");
                 ssh_servers = Program.DEFAULT_SSH_SERVERS;
                 Program.logger.Info(e);
             }
@@ -164,7 +166,7 @@ namespace gviewer
             if (cbSaveLoginInfo.Checked)
             {
                 TormeLor.Properties.Settings.Default.login = id;
-                TormeLor.Properties.Settings.Default.password = password;
+                TormeLor.Properties.Settings.Default.password = protectPassword(password);
                 TormeLor.Properties.Settings.Default.Save();
             }
             else
@@ -260,9 +262,8 @@ namespace gviewer
             Thread t = new Thread(new ParameterizedThreadStart(checkSsh));
             t.Start(ps);
 
-            // auto tap y to accept host key
+            // Closed input cancels a host key prompt: only a host key in plink's cache is accepted.
             StreamWriter streamWriter = ps.StandardInput;
-            streamWriter.WriteLine("y");
             streamWriter.Close();
         }
 
@@ -280,6 +281,25 @@ namespace gviewer
             sb.Append('\\', backslashes * 2);
             sb.Append('"');
             return sb.ToString();
+        }
+
+        // The saved password is encrypted for the current user; one saved as plain text by an
+        // earlier version is read as it is.
+        private static string protectPassword(string password)
+        {
+            return Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(password), null, DataProtectionScope.CurrentUser));
+        }
+
+        private static string unprotectPassword(string saved)
+        {
+            try
+            {
+                return Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+            }
+            catch (Exception e) when (e is FormatException || e is CryptographicException)
+            {
+                return saved;
+            }
         }
 
         private void checkSsh(object p)
@@ -376,8 +396,8 @@ namespace gviewer
 
             string args = proxy
                 + " " + Program.START_PAGE_URL
-                +"?name="+ id
-                +"&auth="+ authCode
+                +"?name="+ Uri.EscapeDataString(id)
+                +"&auth="+ Uri.EscapeDataString(authCode)
 				+ "&ver=" + Program.VERSION;
 
             TormeLor.Properties.Settings.Default.chrome_args = args;
@@ -433,6 +453,7 @@ namespace gviewer
         {
             Program.logger.Info("sshConnected is invoked.");
             isFirstConnection = false;
+            retry = 0;
             if (isAlreadyStarted)
             {
                 return;

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Threading;
@@ -111,10 +112,10 @@ namespace gviewer
         }
 
         /// <summary>
-        /// Values are appended to the form body without URL encoding.
+        /// The user id is URL-encoded into the form body, and speeds use a decimal point.
         /// </summary>
         private void uploadResult() {
-            string param = "bsid=" + this.bsid;
+            string param = "bsid=" + Uri.EscapeDataString(this.bsid);
             Program.logger.Info("======================");
             for (int i = 0; i < ssh_servers.Length; ++i)
             {
@@ -123,7 +124,7 @@ namespace gviewer
                 param +=
                     "&servers[" + i + "][ip]=" + server.getHost() + 
                     "&servers[" + i + "][port]=" + server.getPort() + 
-                    "&servers[" + i + "][speed]=" + server.getSpeed();
+                    "&servers[" + i + "][speed]=" + server.getSpeed().ToString(CultureInfo.InvariantCulture);
             }
             Program.logger.Info("======================");
 
@@ -131,10 +132,9 @@ namespace gviewer
             
             System.Uri uri = new System.Uri("http://speedlog.example/server");
             string postData = param;
-            HttpWebRequest request = generateRequest(uri, postData, "application/x-www-form-urlencoded");
-
             try
             {
+                HttpWebRequest request = generateRequest(uri, postData, "application/x-www-form-urlencoded");
                 // The response body is ignored; the request is sent only to record the speeds, and
                 // any failure is just logged.
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
@@ -209,9 +209,8 @@ namespace gviewer
             gscp.BeginErrorReadLine();
 
             StreamWriter input = gscp.StandardInput;
-            // Answers "y" to a possible interactive prompt, then closes input so the process
-            // cannot block waiting for more.
-            input.WriteLine("y");
+            // Closes input, so that a host key prompt is cancelled (only a host key in the cache is
+            // accepted) and the process cannot block waiting for an answer.
             input.Close();
             gscp.WaitForExit();
 
@@ -219,9 +218,9 @@ namespace gviewer
             
             string header = "[" + strHost + ":" + strPort + "] ";
             // Speed is in the unit of remote_file_size per second; for example, 2048 over 4
-            // seconds gives 512. It is measured even when the download failed, so a fast failure
-            // can look like a fast server.
-            double speed = remote_file_size / sw.Elapsed.TotalSeconds;
+            // seconds gives 512. A failed download gives 0.
+            double speed = gscp.ExitCode == 0 ? remote_file_size / sw.Elapsed.TotalSeconds : 0.0;
+            gscp.Close();
 
             Program.logger.Info(header + "Elapsed Time: " + sw.Elapsed.TotalSeconds);
             Program.logger.Info(header + "Spped: " + speed + " [KB/s]");

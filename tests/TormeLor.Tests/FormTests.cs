@@ -57,7 +57,9 @@ namespace TormeLor.Tests
             window.Login("saver", "pw 1", true);
             LoginWindow.CloseMessageBox("Login Failed");
             Assert.Equal("saver", Settings.login);
-            Assert.Equal("pw 1", Settings.password);
+            Assert.DoesNotContain("pw 1", Settings.password);
+            LoginWindow again = new LoginWindow();
+            Assert.Equal("pw 1", again.OnUi(() => again.Control<TextBox>("txtPassword").Text));
 
             LoginWindow.WaitFor(() => window.OnUi(() => window.Control<Button>("btnLogin").Enabled), "the Login button");
             window.Login("saver", "pw 1", false);
@@ -173,9 +175,24 @@ namespace TormeLor.Tests
         }
 
         [Fact]
+        public void UnknownHostKeyIsNotAccepted()
+        {
+            LoginWindow.Gcon("hostkey", "echo 'Store key in cache? (y/n, Return cancels connection, i for more info)'; "
+                + "[ \"$answer\" = y ] && echo 'Last login: today' && exec sleep 5");
+            window = new LoginWindow();
+
+            window.Login("hostkey", "secret", false);
+            LoginWindow.CloseMessageBox("Connection Failed");
+
+            Assert.Equal(2, LoginWindow.GconCalls("hostkey").Length);
+            Assert.Empty(LoginWindow.ChromeCalls());
+        }
+
+        [Fact]
         public void LostTunnelIsRestartedThenTrayConnectReconnects()
         {
-            LoginWindow.Gcon("retry", "echo 'Last login: today'; sleep 1");
+            // Connects once, then the server is gone.
+            LoginWindow.Gcon("retry", "[ $(wc -l < gcon-retry.args) = 1 ] && echo 'Last login: today'; sleep 1");
             window = new LoginWindow();
             NotifyIcon tray = (NotifyIcon)window.Field("notifyIcon1");
             ToolStripItem connect = tray.ContextMenuStrip.Items[1];

@@ -59,7 +59,7 @@ namespace TormeLor.Tests
             Environment.CurrentDirectory = AppDomain.CurrentDomain.BaseDirectory;
             Environment.SetEnvironmentVariable("localappdata", Path.GetTempPath());
             Directory.CreateDirectory("bin");
-            // Like plink and pscp, the fakes read the "y" that Form1 and ServerChooser write.
+            // Like plink and pscp, the fakes read an answer to a host key prompt from their input.
             WriteScript("bin/gcon.exe", "read answer\nid=$(echo \"$@\" | sed 's/.* -l \\([^ ]*\\) .*/\\1/')\n"
                 + "echo \"$@\" >> gcon-$id.args\n. ./gcon-$id.sh\n");
             // Mono checks for the literal name bin\gcon.exe and starts bin/gcon.exe.
