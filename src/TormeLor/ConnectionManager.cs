@@ -86,7 +86,6 @@ namespace TormeLor
                     }
                 }
                 
-                string plinkPath = Program.GCON;
                 string arguments = "";
 
                 string quotedPassword = QuoteArgument(this.password);
@@ -106,7 +105,7 @@ namespace TormeLor
                 }
 
                 task = new Process();
-                task.StartInfo.FileName = plinkPath;
+                task.StartInfo.FileName = Program.GCON;
                 task.StartInfo.Arguments = arguments;
 
                 task.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
@@ -125,8 +124,7 @@ namespace TormeLor
                 logger.Info("Connecting to "+host+" ...");
                 
                 // Closed input cancels a host key prompt: only a host key in plink's cache is accepted.
-                StreamWriter sw = task.StandardInput;
-                sw.Close();
+                task.StandardInput.Close();
             }
         }
 

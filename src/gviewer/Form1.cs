@@ -263,8 +263,7 @@ namespace gviewer
             t.Start(ps);
 
             // Closed input cancels a host key prompt: only a host key in plink's cache is accepted.
-            StreamWriter streamWriter = ps.StandardInput;
-            streamWriter.Close();
+            ps.StandardInput.Close();
         }
 
         private static string quoteArgument(string value)

@@ -47,9 +47,7 @@ namespace gviewer
             for (int i = 0; i < ssh_servers.Length; i++) {
                 Thread thread = new Thread(new ParameterizedThreadStart(this.connect));
                 threads[i] = thread;
-                // The thread itself is passed so the worker receives everything it needs through
-                // the single object parameter.
-                Object[] parameters = new Object[4] { ssh_servers[i], id, password, thread };
+                Object[] parameters = new Object[3] { ssh_servers[i], id, password };
                 thread.Start(parameters);
             }
             for (int i = 0; i < Program.SERVER_CHOOSER_WAITING_MAX_TIME; ++i)
@@ -131,10 +129,9 @@ namespace gviewer
             Program.logger.Info(param);
             
             System.Uri uri = new System.Uri("http://speedlog.example/server");
-            string postData = param;
             try
             {
-                HttpWebRequest request = generateRequest(uri, postData, "application/x-www-form-urlencoded");
+                HttpWebRequest request = generateRequest(uri, param, "application/x-www-form-urlencoded");
                 // The response body is ignored; the request is sent only to record the speeds, and
                 // any failure is just logged.
                 using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
@@ -173,13 +170,9 @@ namespace gviewer
             SshServer server = (SshServer)serverInfo[0];
             string id = (string)serverInfo[1];
             string password = (string)serverInfo[2];
-            Thread thread = (Thread)serverInfo[3];
 
             String strHost = server.getHost();
             String strPort = server.getPort();
-
-            // initialize cmd
-            string strCommand = Program.GSCP;
 
             // The password is quoted so spaces or quotes in it stay one argument, and it is masked
             // before the argument string is logged.
@@ -191,7 +184,7 @@ namespace gviewer
 
             Program.logger.Info("Args: " + args.Replace("-pw " + passwordArg, "-pw ****"));
             Process gscp = new Process();
-            gscp.StartInfo.FileName = strCommand;
+            gscp.StartInfo.FileName = Program.GSCP;
             gscp.StartInfo.Arguments = args;
             gscp.StartInfo.WindowStyle = ProcessWindowStyle.Hidden; 
             gscp.StartInfo.UseShellExecute = false;
@@ -208,10 +201,9 @@ namespace gviewer
             gscp.BeginOutputReadLine();
             gscp.BeginErrorReadLine();
 
-            StreamWriter input = gscp.StandardInput;
             // Closes input, so that a host key prompt is cancelled (only a host key in the cache is
             // accepted) and the process cannot block waiting for an answer.
-            input.Close();
+            gscp.StandardInput.Close();
             gscp.WaitForExit();
 
             sw.Stop();
