@@ -21,7 +21,7 @@ namespace TormeLor.Tests
             LoginWindow.Gscp("2301", "sleep 3");
             LoginWindow.Gscp("2302", "echo '" + message + "'");
             SshServer[] servers = { new SshServer("localhost", "2301"), new SshServer("localhost", "2302") };
-            ServerChooser chooser = new ServerChooser(servers, "speedtest.dat", 1024);
+            ServerChooser chooser = new ServerChooser(servers, Program.REMOTE_FILE, Program.REMOTE_FILE_SIZE);
             chooser.addConnectionListener(new Listener());
 
             Assert.Same(servers[0], chooser.choose("bob", "secret"));
@@ -35,7 +35,7 @@ namespace TormeLor.Tests
             LoginWindow.Gscp("2301", behaviour);
             LoginWindow.Gscp("2302", "sleep 1");
             SshServer[] servers = { new SshServer("localhost", "2301"), new SshServer("localhost", "2302") };
-            ServerChooser chooser = new ServerChooser(servers, "speedtest.dat", 1024);
+            ServerChooser chooser = new ServerChooser(servers, Program.REMOTE_FILE, Program.REMOTE_FILE_SIZE);
             chooser.addConnectionListener(new Listener());
             // Nothing serves the speed log here: its failed POST must be caught and logged, not end
             // the program (the test host ignores an exception that nothing catches).
